@@ -1,0 +1,21 @@
+using System;
+
+[Id("8340")]
+class ProductIdAttribute : Attribute
+{
+    string value;
+
+    internal ProductIdAttribute(string id)
+    {
+    }
+
+    internal string GetValue()
+    {
+        return value;
+    }
+
+    internal void SetValue(string newValue)
+    {
+        value = newValue;
+    }
+}

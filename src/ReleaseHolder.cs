@@ -1,0 +1,26 @@
+/// <summary>
+/// Holds a name string and a Checksum; the accessors do no validation.
+/// </summary>
+internal sealed class ReleaseHolder {
+    private string url_ { get; set; }
+    private Checksum md5 { get; set; }
+
+    public ReleaseHolder() {
+    }
+
+    internal string GetName() {
+        return this.url_;
+    }
+
+    internal void SetName(string value) {
+        this.url_ = value;
+    }
+
+    internal Checksum GetOwner() {
+        return this.md5;
+    }
+
+    internal void SetOwner(Checksum value) {
+        this.md5 = value;
+    }
+}
