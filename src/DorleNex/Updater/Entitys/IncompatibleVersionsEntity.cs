@@ -63,7 +63,7 @@ namespace DorleNex.Updater.Entitys
                     foreach (var item in this.Equal)
                     {
                         //如果是操作系统相关的不兼容性。且版本比较相等
-                        if (item.RelevanceName == RelevanceNames.SystemOS && VersionHelper.CompareVersions(tOValue, item.Version) == 0)
+                        if (item.RelevanceName == RelevanceNames.SystemOS && VersionComparer.CompareVersions(tOValue, item.Version) == 0)
                         {
                             // The first match stops the search, and the later lists are skipped
                             // once a match is found.
@@ -79,7 +79,7 @@ namespace DorleNex.Updater.Entitys
                     foreach (var item in this.LessOrEqual)
                     {
                         //如果是操作系统相关的不兼容性。且当前操作系统版本小于不兼容端
-                        if (item.RelevanceName == RelevanceNames.SystemOS && VersionHelper.CompareVersions(tOValue, item.Version) == -1)
+                        if (item.RelevanceName == RelevanceNames.SystemOS && VersionComparer.CompareVersions(tOValue, item.Version) == -1)
                         {
                             tIsIv = true;
                             break;
@@ -93,7 +93,7 @@ namespace DorleNex.Updater.Entitys
                     foreach (var item in this.GreaterOrEqual)
                     {
                         //如果是操作系统相关的不兼容性。且当前操作系统版本大于不兼容端
-                        if (item.RelevanceName == RelevanceNames.SystemOS && VersionHelper.CompareVersions(tOValue, item.Version) == 1)
+                        if (item.RelevanceName == RelevanceNames.SystemOS && VersionComparer.CompareVersions(tOValue, item.Version) == 1)
                         {
                             tIsIv = true;
                             break;

@@ -63,7 +63,7 @@ namespace DorleNex.Updater.Entitys
                     // product, and is strictly newer than the installed one. Otherwise null is
                     // returned.
                     if (!string.IsNullOrEmpty(lastUnit.FilesManifest) && !string.IsNullOrEmpty(lastUnit.Version)
-                        && lastUnit.Product.GenericName == "BKLiveREC" && VersionHelper.CompareVersions(realProductVersion, lastUnit.Version) < 0)
+                        && lastUnit.Product.GenericName == "BKLiveREC" && VersionComparer.CompareVersions(realProductVersion, lastUnit.Version) < 0)
                     {
                         newUnit = lastUnit;
                     }
