@@ -44,8 +44,7 @@ def publish(release, out, url):
         ET.SubElement(conflict, "Process", ExitType=exit_type).text = name
     src_root = os.path.join(release, "files")
     number = 0
-    for folder, dirs, names in sorted(os.walk(src_root)):
-        dirs.sort()
+    for folder, _, names in sorted(os.walk(src_root)):
         site = os.path.relpath(folder, src_root).replace(os.sep, "/")
         group = ET.SubElement(files_root, "Files", Site="/" if site == "." else site)
         for name in sorted(names):
