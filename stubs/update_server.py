@@ -12,7 +12,7 @@ with URLs back to itself. Serving is Python's static file server; queries are ig
 
 usage: python3 stubs/update_server.py RELEASE [--out DIR]   (DIR: where the release is published)
 """
-import argparse, hashlib, http.server, json, os, subprocess, sys, tempfile, urllib.parse
+import argparse, hashlib, http.server, json, os, shutil, subprocess, sys, tempfile, urllib.parse
 import xml.etree.ElementTree as ET
 from functools import partial
 
@@ -58,8 +58,7 @@ def publish(release, out, url):
                 password = ["-P", ZIP_PASSWORD] if st_type == 2 else []
                 subprocess.run(["zip", "-q", "-j", *password, target, path], check=True)
             else:
-                with open(path, "rb") as src, open(target, "wb") as dst:
-                    dst.write(src.read())
+                shutil.copyfile(path, target)
             number += 1
             ET.SubElement(group, "File", Name=name, Hash=hashlib.md5(open(path, "rb").read()).hexdigest(),
                           Size=str(os.path.getsize(path)), StType=str(st_type), SkNum=str(number),
