@@ -7,6 +7,7 @@ class ProductIdAttribute : Attribute
 
     internal ProductIdAttribute(string id)
     {
+        value = id;
     }
 
     internal string GetValue()

@@ -38,7 +38,7 @@ namespace System
         /// <summary>
         /// 日志队列
         /// </summary>
-        private static System.Collections.Queue QueueLogs = new System.Collections.Queue();
+        private static System.Collections.Queue QueueLogs = System.Collections.Queue.Synchronized(new System.Collections.Queue());
         /// <summary>
         /// 日志写入线程
         /// </summary>
@@ -72,8 +72,9 @@ namespace System
         /// </summary>
         internal static void WriteLine(string message)
         {
-            // Enqueueing is not done under LockQueueLogsWrite. The timestamp is taken at enqueue
-            // time, so it records when the call was made, not when the row is written.
+            // Enqueueing is not done under LockQueueLogsWrite; the queue itself is synchronised.
+            // The timestamp is taken at enqueue time, so it records when the call was made, not
+            // when the row is written.
             QueueLogs.Enqueue(string.Format("{0}  {1}", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"), message));
         }
         private static void TraceLogWriteMethod()
@@ -127,6 +128,8 @@ namespace System
             }
             catch
             {
+                // 写入失败时下次重新打开日志文件
+                LastDateMark = null;
             }
             return writerRows;
         }

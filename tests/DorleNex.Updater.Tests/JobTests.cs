@@ -69,6 +69,8 @@ namespace DorleNex.Updater.Tests
                     File.WriteAllText(server.Published("BKLiveREC/9.2.0.0/files/job-failed.txt"), "broken");
                     var result = Sandbox.RunWindow(null);
                     Assert.Equal("更新失败，更新数据不完整。", result.Item2);
+                    // 校验失败的下载不留在工作目录中
+                    Assert.Empty(Directory.GetFiles(Path.Combine(Sandbox.WorkDir, "Temp")));
                 }
                 Assert.Equal("installed", File.ReadAllText(Sandbox.InBase("job-failed.txt")));
             }

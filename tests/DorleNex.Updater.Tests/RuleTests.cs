@@ -93,6 +93,14 @@ namespace DorleNex.Updater.Tests
             greater.GreaterOrEqual.Add(entry(RelevanceNames.SystemOS, "0.1"));
             Assert.True(greater.IsHasIncompatibleVersions());
 
+            var lessOrEqual = new IncompatibleVersionsEntity();
+            lessOrEqual.LessOrEqual.Add(entry(RelevanceNames.SystemOS, os.ToString()));
+            Assert.True(lessOrEqual.IsHasIncompatibleVersions());
+
+            var greaterOrEqual = new IncompatibleVersionsEntity();
+            greaterOrEqual.GreaterOrEqual.Add(entry(RelevanceNames.SystemOS, os.ToString()));
+            Assert.True(greaterOrEqual.IsHasIncompatibleVersions());
+
             var other = new IncompatibleVersionsEntity();
             other.Equal.Add(entry(RelevanceNames.Default, os.ToString()));
             other.LessOrEqual.Add(entry(RelevanceNames.SystemOS, "0.1"));

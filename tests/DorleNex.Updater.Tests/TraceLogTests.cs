@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace DorleNex.Updater.Tests
@@ -36,6 +38,23 @@ namespace DorleNex.Updater.Tests
                 "0042  0017 G1!!!" + tag + " manylines"
             }, rows);
             Assert.True(Array.FindIndex(lines, l => l.StartsWith("#Start:")) < Array.FindIndex(lines, l => l.Contains(tag)));
+            Assert.Equal("0042", typeof(TraceLogTests).GetCustomAttribute<CMDataAttribute>().GetValue());
+        }
+
+        [Fact]
+        public void RowsFromSeveralThreadsAtOnceAreAllWritten()
+        {
+            string tag = Guid.NewGuid().ToString("N");
+            string path = Path.Combine(Sandbox.WorkDir, "Logs", string.Format("Logfile_{0:yyyyMMdd}.log", DateTime.Now));
+            Parallel.For(0, 4, thread =>
+            {
+                for (int row = 0; row < 20000; row++) { TraceLogWriteHelper.WriteLine(tag); }
+            });
+            TraceLog.Flush();
+            using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                Assert.Equal(80000, reader.ReadToEnd().Split('\n').Count(l => l.Contains(tag)));
+            }
         }
     }
 }

@@ -202,6 +202,10 @@ namespace DorleNex.Updater
                                                             UpdateEntity = updateFileEntity
                                                         });
                                                     }
+                                                    else
+                                                    {
+                                                        System.IO.File.Delete(path);
+                                                    }
                                                 }
                                             }
                                             else
@@ -216,8 +220,15 @@ namespace DorleNex.Updater
                                                         UpdateEntity = updateFileEntity
                                                     });
                                                 }
+                                                else
+                                                {
+                                                    System.IO.File.Delete(str4);
+                                                }
                                             }
-                                            break;
+                                            if (list2.Count > 0 && list2[list2.Count - 1].UpdateEntity == updateFileEntity)
+                                            {
+                                                break;
+                                            }
                                         }
                                     }
                                     catch
@@ -226,6 +237,7 @@ namespace DorleNex.Updater
                                 }
                             }
                         }
+                        client.Dispose();
                         if (list2.Count != count)
                         {
                             if (this.IsRepairModel)
@@ -280,15 +292,15 @@ namespace DorleNex.Updater
                                 {
                                     foreach (Process process in Process.GetProcessesByName(str11))
                                     {
-                                        if (Path.GetDirectoryName(process.MainModule.FileName).ToLower() == path.ToLower())
+                                        try
                                         {
-                                            try
+                                            if (Path.GetDirectoryName(process.MainModule.FileName).ToLower() == path.ToLower())
                                             {
                                                 process.Kill();
                                             }
-                                            catch
-                                            {
-                                            }
+                                        }
+                                        catch
+                                        {
                                         }
                                     }
                                 }

@@ -78,8 +78,8 @@ namespace DorleNex.Updater.Entitys
                 {
                     foreach (var item in this.LessOrEqual)
                     {
-                        //如果是操作系统相关的不兼容性。且当前操作系统版本小于不兼容端
-                        if (item.RelevanceName == RelevanceNames.SystemOS && VersionComparer.CompareVersions(tOValue, item.Version) == -1)
+                        //如果是操作系统相关的不兼容性。且当前操作系统版本小于等于不兼容端
+                        if (item.RelevanceName == RelevanceNames.SystemOS && VersionComparer.CompareVersions(tOValue, item.Version) <= 0)
                         {
                             tIsIv = true;
                             break;
@@ -92,8 +92,8 @@ namespace DorleNex.Updater.Entitys
                 {
                     foreach (var item in this.GreaterOrEqual)
                     {
-                        //如果是操作系统相关的不兼容性。且当前操作系统版本大于不兼容端
-                        if (item.RelevanceName == RelevanceNames.SystemOS && VersionComparer.CompareVersions(tOValue, item.Version) == 1)
+                        //如果是操作系统相关的不兼容性。且当前操作系统版本大于等于不兼容端
+                        if (item.RelevanceName == RelevanceNames.SystemOS && VersionComparer.CompareVersions(tOValue, item.Version) >= 0)
                         {
                             tIsIv = true;
                             break;

@@ -56,6 +56,7 @@ namespace DorleNex.Updater.Entitys
                     }
                     System.Threading.Thread.Sleep(200);
                 }
+                tWebClient.Dispose();
                 if (!string.IsNullOrEmpty(lastVersionXml))
                 {
                     UpdateUnitEntity lastUnit = UpdateUnitEntity.GetUpdateEntity(lastVersionXml);
@@ -97,6 +98,7 @@ namespace DorleNex.Updater.Entitys
                     }
                     System.Threading.Thread.Sleep(200);
                 }
+                tWebClient.Dispose();
                 if (!string.IsNullOrEmpty(lastFilesXml))
                 {
                     versionFiles = VersionFilesEntity.GetFilesEntity(lastFilesXml);
