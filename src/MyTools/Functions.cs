@@ -45,7 +45,7 @@ namespace MyTools
                     // The encoding is detected by a separate pass that opens the file a second
                     // time before the reader opens it here.
                     Encoding encoding = GetFileEncodeType(txtPath);
-                    using (FileStream fileStream = new FileStream(txtPath, FileMode.Open))
+                    using (FileStream fileStream = new FileStream(txtPath, FileMode.Open, FileAccess.Read))
                     {
                         using (StreamReader reader = new StreamReader(fileStream, encoding))
                         {
@@ -152,9 +152,9 @@ namespace MyTools
                     currentNeedBytesCount--;
 
                     totalCheckCount++;
-                    // On buffers of 256 KB or more the scan stops after 1024 continuation bytes,
-                    // so a large file is judged by its head only.
-                    if (charsData.Length >= 0x10000 * 4 && totalCheckCount >= 1024)
+                    // On buffers of 256 KB or more the scan stops at the first character end after
+                    // 1024 continuation bytes, so a large file is judged by its head only.
+                    if (charsData.Length >= 0x10000 * 4 && totalCheckCount >= 1024 && currentNeedBytesCount == 1)
                     {
                         // 太大文件或太多中文的检测可能会卡假死，所以最多只检测此文本前1024个UTF-8字符
                         // 0x10000 *4  = 256KB
@@ -179,7 +179,7 @@ namespace MyTools
             {
                 // Creates missing parent folders first; FileMode.Create then truncates any
                 // existing file. Any failure, including null content, returns false.
-                Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(filePath)));
                 using (FileStream fileStream = new FileStream(filePath, FileMode.Create))
                 {
                     fileStream.Write(content, 0, content.Length);
@@ -355,7 +355,7 @@ namespace MyTools
                     for (int i = 0; i < value.Length; i++)
                     {
                         sb.Append("\\u");
-                        sb.Append(((int)value[i]).ToString("x"));
+                        sb.Append(((int)value[i]).ToString("x4"));
                     }
                 }
                 return sb.ToString();
@@ -387,7 +387,7 @@ namespace MyTools
             }
             try
             {
-                using (FileStream fileStream = new FileStream(imagePath, FileMode.Open))
+                using (FileStream fileStream = new FileStream(imagePath, FileMode.Open, FileAccess.Read))
                 {
                     // The whole file is copied into memory so the returned image does not keep the
                     // file open; the MemoryStream must stay undisposed while the image is in use.
@@ -470,7 +470,8 @@ namespace MyTools
                     {
                         checkCount = 5;
                     }
-                    bool? tempProossed = true;
+                    // 不足一个TS包（188字节）的文件不是TS文件
+                    bool? tempProossed = checkCount > 0;
                     for (int i = 0; i < checkCount; i++)
                     {
                         long tempPosition = i * 188;
@@ -617,7 +618,7 @@ namespace MyTools
                 }
                 if (domain.StartsWith("www."))
                 {
-                    domain = domain.Replace("www.", "");
+                    domain = domain.Substring("www.".Length);
                 }
                 if (domain.IndexOf("/") > 0)
                 {
@@ -630,7 +631,7 @@ namespace MyTools
                 {
                     if (domain.EndsWith(item))
                     {
-                        domain = domain.Replace(item, "");
+                        domain = domain.Substring(0, domain.Length - item.Length);
                         if (domain.LastIndexOf(".") > 0)
                         {
                             // Keeps only the label just before the suffix: "a.b.example.com"
@@ -766,11 +767,15 @@ namespace MyTools
                     if (webResponse != null && webResponse.Headers["Location"] != null)
                     {
                         headerUrl = webResponse.Headers["Location"];
-                        // Protocol-relative locations get "http:"; relative paths are returned as
-                        // given.
+                        // Protocol-relative locations get "http:"; relative paths are resolved against
+                        // the URL just requested.
                         if (headerUrl.StartsWith("//"))
                         {
                             headerUrl = "http:" + headerUrl;
+                        }
+                        else if (!Uri.IsWellFormedUriString(headerUrl, UriKind.Absolute))
+                        {
+                            headerUrl = new Uri(webRequest.RequestUri, headerUrl).AbsoluteUri;
                         }
                         lastIsRedirect = true;
                     }
@@ -907,10 +912,14 @@ namespace MyTools
             process.StartInfo.RedirectStandardOutput = true;
             process.StartInfo.RedirectStandardError = true;
             process.StartInfo.CreateNoWindow = true;
-            process.Start();
-            // Only standard output is read; standard error is redirected but never drained, so
-            // heavy error output can block the child and this call.
-            return process.StandardOutput.ReadToEnd();
+            using (process)
+            {
+                process.Start();
+                // Standard error is drained in the background and dropped, so heavy error output
+                // can't block the child; only standard output is returned.
+                process.BeginErrorReadLine();
+                return process.StandardOutput.ReadToEnd();
+            }
         }
 
         internal static string CreateJQueryCallMethodName()
@@ -926,9 +935,9 @@ namespace MyTools
             string resultUrl = webUrl;
             try
             {
-                // The key is left alone if "?key" or "&key" already appears anywhere; the value is
+                // The key is left alone if "?key=" or "&key=" already appears anywhere; the value is
                 // not URL-encoded.
-                if (!string.IsNullOrEmpty(webUrl) && !string.IsNullOrEmpty(keyName) && webUrl.IndexOf("?" + keyName) < 0 && webUrl.IndexOf("&" + keyName) < 0)
+                if (!string.IsNullOrEmpty(webUrl) && !string.IsNullOrEmpty(keyName) && webUrl.IndexOf("?" + keyName + "=") < 0 && webUrl.IndexOf("&" + keyName + "=") < 0)
                 {
                     if (webUrl.IndexOf("?") >= 0)
                     {
@@ -950,14 +959,14 @@ namespace MyTools
             try
             {
                 string tempKeyName = "?" + keyName + "=";
-                // A key at the head of the query is removed together with the "&" after it kept as
-                // the new separator position.
+                // A key at the head of the query is removed together with the "&" after it, so the
+                // next parameter follows the "?".
                 if (webUrl.IndexOf(tempKeyName) >= 0)
                 {
                     if (webUrl.IndexOf("&", webUrl.IndexOf(tempKeyName) + tempKeyName.Length) >= 0)
                     {
                         resultUrl = webUrl.Substring(0, webUrl.IndexOf(tempKeyName) + 1) +
-                            webUrl.Substring(webUrl.IndexOf("&", webUrl.IndexOf(tempKeyName) + tempKeyName.Length));
+                            webUrl.Substring(webUrl.IndexOf("&", webUrl.IndexOf(tempKeyName) + tempKeyName.Length) + 1);
                     }
                     else
                     {
@@ -966,18 +975,18 @@ namespace MyTools
                 }
 
                 tempKeyName = "&" + keyName + "=";
-                // This search runs on the original URL, so if the key appears after both "?" and
-                // "&", this result replaces the first one.
-                if (webUrl.IndexOf(tempKeyName) >= 0)
+                // This search runs on the result above, so a key after both "?" and "&" is removed
+                // from both places.
+                if (resultUrl.IndexOf(tempKeyName) >= 0)
                 {
-                    if (webUrl.IndexOf("&", webUrl.IndexOf(tempKeyName) + tempKeyName.Length) >= 0)
+                    if (resultUrl.IndexOf("&", resultUrl.IndexOf(tempKeyName) + tempKeyName.Length) >= 0)
                     {
-                        resultUrl = webUrl.Substring(0, webUrl.IndexOf(tempKeyName)) +
-                            webUrl.Substring(webUrl.IndexOf("&", webUrl.IndexOf(tempKeyName) + tempKeyName.Length));
+                        resultUrl = resultUrl.Substring(0, resultUrl.IndexOf(tempKeyName)) +
+                            resultUrl.Substring(resultUrl.IndexOf("&", resultUrl.IndexOf(tempKeyName) + tempKeyName.Length));
                     }
                     else
                     {
-                        resultUrl = webUrl.Substring(0, webUrl.IndexOf(tempKeyName));
+                        resultUrl = resultUrl.Substring(0, resultUrl.IndexOf(tempKeyName));
                     }
                 }
 
