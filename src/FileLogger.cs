@@ -220,9 +220,9 @@ internal static class FileLogger {
             hdr[ResourceStrings.GetString(-1624823808)] = string.Format(ResourceStrings.GetString(-1624823787), Environment.OSVersion.ToString(), (Environment.Is64BitOperatingSystem ? ResourceStrings.GetString(-1624823768) : ResourceStrings.GetString(-1624823775)));
 
             try {
-                var searcher = new ManagementObjectSearcher(ResourceStrings.GetString(-1624823745), ResourceStrings.GetString(-1624823730));
-
-                foreach (ManagementObject result in searcher.Get()) {
+                using (var searcher = new ManagementObjectSearcher(ResourceStrings.GetString(-1624823745), ResourceStrings.GetString(-1624823730)))
+                using (ManagementObjectCollection results = searcher.Get())
+                foreach (ManagementObject result in results) {
                     try {
                         hdr[ResourceStrings.GetString(-1624823702)] = string.Format(ResourceStrings.GetString(-1624823682), result.GetPropertyValue(ResourceStrings.GetString(-1624819503)), Environment.ProcessorCount);
 

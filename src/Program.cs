@@ -16,6 +16,7 @@ internal sealed class UpdateForm : Form
 
     private Thread workerThread;
     private string[] args;
+    private Form statusForm;
 
     bool isDesktopEdition, isAlternateTarget, isTestMode, updateSucceeded;
 
@@ -347,6 +348,10 @@ internal sealed class UpdateForm : Form
                                                     profile.SetOwner(file);
                                                     downloaded.Add(profile);
                                                 }
+                                                else
+                                                {
+                                                    System.IO.File.Delete(extractedFile);
+                                                }
                                             }
                                             else
                                             {
@@ -358,8 +363,15 @@ internal sealed class UpdateForm : Form
                                                     profile.SetOwner(file);
                                                     downloaded.Add(profile);
                                                 }
+                                                else
+                                                {
+                                                    System.IO.File.Delete(tempFile);
+                                                }
                                             }
-                                            break;
+                                            if (downloaded.Count > 0 && downloaded[downloaded.Count - 1].GetOwner() == file)
+                                            {
+                                                break;
+                                            }
                                         }
                                     }
                                     catch (Exception exp)
@@ -369,6 +381,7 @@ internal sealed class UpdateForm : Form
                                 }
                             }
                         }
+                        client.Dispose();
 
                         //检查是否全部文件都已下载
                         if (downloaded.Count == total)
@@ -422,14 +435,14 @@ internal sealed class UpdateForm : Form
                                     {
                                         foreach (var process in System.Diagnostics.Process.GetProcessesByName(processName))
                                         {
-                                            if (System.IO.Path.GetDirectoryName(process.MainModule.FileName).StartsWith(fullDir, StringComparison.CurrentCultureIgnoreCase))
+                                            try
                                             {
-                                                try
+                                                if (System.IO.Path.GetDirectoryName(process.MainModule.FileName).StartsWith(fullDir, StringComparison.CurrentCultureIgnoreCase))
                                                 {
                                                     process.Kill();
                                                 }
-                                                catch { }
                                             }
+                                            catch { }
                                         }
                                     }
                                     catch { }
@@ -633,6 +646,8 @@ internal sealed class UpdateForm : Form
             Thread.Sleep(680);
 
             HideStatus();
+            try { this.Invoke(new MethodInvoker(this.Close)); }
+            catch { }
         })
         { IsBackground = true };
         worker.Start();
@@ -646,6 +661,8 @@ internal sealed class UpdateForm : Form
             {
                 try
                 {
+                    //关闭上一条状态窗口
+                    if (this.statusForm != null) { this.statusForm.Close(); this.statusForm = null; }
                     if (isFinal == true)
                     {
                         picMain.Visible = false;
@@ -686,6 +703,7 @@ internal sealed class UpdateForm : Form
                         });
 
                         statusForm.Show(this);
+                        this.statusForm = statusForm;
                     }
                 }
                 catch { }

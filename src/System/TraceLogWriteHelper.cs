@@ -214,8 +214,9 @@ namespace System
                 rowSits["#OS:"] = string.Format("{0} ({1}-bit)", Environment.OSVersion.ToString(), (Environment.Is64BitOperatingSystem ? "64" : "32")); 
                 try
                 {
-                    ManagementObjectSearcher managementSearcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_Processor");
-                    foreach (ManagementObject mObj in managementSearcher.Get())
+                    using (ManagementObjectSearcher managementSearcher = new ManagementObjectSearcher(@"root\CIMV2", "SELECT * FROM Win32_Processor"))
+                    using (ManagementObjectCollection mObjs = managementSearcher.Get())
+                    foreach (ManagementObject mObj in mObjs)
                     {
                         try
                         {
