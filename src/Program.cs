@@ -347,6 +347,7 @@ internal sealed class UpdateForm : Form
                                                     profile.SetDescription(extractedFile);
                                                     profile.SetOwner(file);
                                                     downloaded.Add(profile);
+                                                    break;
                                                 }
                                                 else
                                                 {
@@ -362,15 +363,12 @@ internal sealed class UpdateForm : Form
                                                     profile.SetDescription(tempFile);
                                                     profile.SetOwner(file);
                                                     downloaded.Add(profile);
+                                                    break;
                                                 }
                                                 else
                                                 {
                                                     System.IO.File.Delete(tempFile);
                                                 }
-                                            }
-                                            if (downloaded.Count > 0 && downloaded[downloaded.Count - 1].GetOwner() == file)
-                                            {
-                                                break;
                                             }
                                         }
                                     }
@@ -671,7 +669,7 @@ internal sealed class UpdateForm : Form
                     }
                     else
                     {
-                        Form statusForm = new Form()
+                        this.statusForm = new Form()
                         {
                             AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F),
                             AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font,
@@ -703,7 +701,6 @@ internal sealed class UpdateForm : Form
                         });
 
                         statusForm.Show(this);
-                        this.statusForm = statusForm;
                     }
                 }
                 catch { }

@@ -201,6 +201,7 @@ namespace DorleNex.Updater
                                                             LocalTempPath = path,
                                                             UpdateEntity = updateFileEntity
                                                         });
+                                                        break;
                                                     }
                                                     else
                                                     {
@@ -219,15 +220,12 @@ namespace DorleNex.Updater
                                                         LocalTempPath = str4,
                                                         UpdateEntity = updateFileEntity
                                                     });
+                                                    break;
                                                 }
                                                 else
                                                 {
                                                     System.IO.File.Delete(str4);
                                                 }
-                                            }
-                                            if (list2.Count > 0 && list2[list2.Count - 1].UpdateEntity == updateFileEntity)
-                                            {
-                                                break;
                                             }
                                         }
                                     }
