@@ -25,8 +25,8 @@ internal enum ParserToken {
     End,
     Epsilon
 }
-internal struct MemberCache {
-    public MemberInfo Member;
-    public bool IsOptional;
-    public Type ValueType;
+internal struct PropertyMetadata {
+    public MemberInfo Info;
+    public bool IsField;
+    public Type Type;
 }

@@ -1,13 +1,11 @@
 using System.Collections;
 using System.Collections.Specialized;
 
-public delegate void ItemHandler<T>(T value, JsonValue output);
-internal delegate void ObjectHandler(object value, JsonValue output);
 /// <summary>
 /// One container type serves as a JSON array, an object or a single value, with list,
 /// ordered-dictionary and typed access.
 /// </summary>
-public interface IJsonContainer : IList, ICollection, IEnumerable, IOrderedDictionary, IDictionary {
+public interface IJsonWrapper : IList, ICollection, IEnumerable, IOrderedDictionary, IDictionary {
     bool IsArray();
     bool IsBoolean();
     bool IsDouble();
@@ -21,8 +19,8 @@ public interface IJsonContainer : IList, ICollection, IEnumerable, IOrderedDicti
     void SetJsonType(JsonType type);
     void SetLong(long value);
     void SetString(string value);
-    void SetJsonValue(JsonValue value);
+    void ToJson(JsonWriter writer);
 }
-internal delegate object Transform(object input);
-public delegate TResult Projector<T, TResult>(T input);
-public delegate IJsonContainer JsonContainerFactory();
+internal delegate object ImporterFunc(object input);
+public delegate TValue ImporterFunc<TJson, TValue>(TJson input);
+public delegate IJsonWrapper WrapperFactory();
