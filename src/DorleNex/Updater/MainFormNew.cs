@@ -29,13 +29,13 @@ namespace DorleNex.Updater
             this.startArgs = args;
             if (this.IsRepairModel)
             {
-                base.Text = string.Format("播客录播助手 - 修复向导", new object[0]);
+                base.Text = "播客录播助手 - 修复向导";
             }
         }
 
         private void CheckAndUpdateMethod()
         {
-            int num = 0;
+            int stage = 0;
             try
             {
                 Thread.Sleep(320);
@@ -52,11 +52,11 @@ namespace DorleNex.Updater
                 {
                     if (this.IsRepairModel)
                     {
-                        this.ShowMsgAndClose("", 0xbb8);
+                        this.ShowMsgAndClose("", 3000);
                     }
                     else
                     {
-                        this.ShowMsgAndClose("", 0xbb8);
+                        this.ShowMsgAndClose("", 3000);
                     }
                     return;
                 }
@@ -69,16 +69,16 @@ namespace DorleNex.Updater
                 {
                     this.ShowLoadingMsgView("正在接收下载文件列表 ...", false);
                 }
-                num = 1;
+                stage = 1;
                 VersionFilesEntity versionFiles = UpdateHelper.GetVersionFiles(string.Format("{0}?t={1}", newVersion.FilesManifest, DateTime.Now.ToString("ffff")));
                 if (versionFiles != null)
                 {
-                    List<UpdateFilesGroupEntity> list = new List<UpdateFilesGroupEntity>();
+                    List<UpdateFilesGroupEntity> pendingGroups = new List<UpdateFilesGroupEntity>();
                     foreach (UpdateFilesGroupEntity updateFilesGroupEntity in versionFiles.FileGroups)
                     {
                         if ((updateFilesGroupEntity.IncompatibleVersions == null) || !updateFilesGroupEntity.IncompatibleVersions.IsHasIncompatibleVersions())
                         {
-                            UpdateFilesGroupEntity entity2 = new UpdateFilesGroupEntity
+                            UpdateFilesGroupEntity pendingGroup = new UpdateFilesGroupEntity
                             {
                                 Site = updateFilesGroupEntity.Site,
                                 IncompatibleVersions = updateFilesGroupEntity.IncompatibleVersions
@@ -93,24 +93,24 @@ namespace DorleNex.Updater
                                 }
                                 if (File.Exists(path))
                                 {
-                                    string strB = HashCodeHelper.GetMd5ForFile(path);
-                                    if (string.IsNullOrEmpty(strB) || (strB.ToLower() != updateFileEntity.Hash.ToLower()))
+                                    string hash = HashCodeHelper.GetMd5ForFile(path);
+                                    if (string.IsNullOrEmpty(hash) || (hash.ToLower() != updateFileEntity.Hash.ToLower()))
                                     {
-                                        entity2.Files.Add(updateFileEntity);
+                                        pendingGroup.Files.Add(updateFileEntity);
                                     }
                                 }
                                 else
                                 {
-                                    entity2.Files.Add(updateFileEntity);
+                                    pendingGroup.Files.Add(updateFileEntity);
                                 }
                             }
-                            if (entity2.Files.Count > 0)
+                            if (pendingGroup.Files.Count > 0)
                             {
-                                list.Add(entity2);
+                                pendingGroups.Add(pendingGroup);
                             }
                         }
                     }
-                    if (list.Count > 0)
+                    if (pendingGroups.Count > 0)
                     {
                         if (this.IsRepairModel)
                         {
@@ -126,47 +126,47 @@ namespace DorleNex.Updater
                             Encoding = Encoding.UTF8
                         };
                         int count = 0;
-                        foreach (UpdateFilesGroupEntity entity3 in list)
+                        foreach (UpdateFilesGroupEntity filesGroup in pendingGroups)
                         {
-                            count += entity3.Files.Count;
+                            count += filesGroup.Files.Count;
                         }
-                        List<UpdateLocalFileEntity> list2 = new List<UpdateLocalFileEntity>();
-                        int num5 = 1;
-                        foreach (UpdateFilesGroupEntity entity4 in list)
+                        List<UpdateLocalFileEntity> downloadedFiles = new List<UpdateLocalFileEntity>();
+                        int fileNumber = 1;
+                        foreach (UpdateFilesGroupEntity filesGroup in pendingGroups)
                         {
-                            foreach (UpdateFileEntity updateFileEntity in entity4.Files)
+                            foreach (UpdateFileEntity updateFileEntity in filesGroup.Files)
                             {
                                 if (this.IsRepairModel)
                                 {
-                                    this.ShowLoadingMsgView(string.Format("正在下载修复文件[{0}/{1}] ...", num5++, count), false);
+                                    this.ShowLoadingMsgView(string.Format("正在下载修复文件[{0}/{1}] ...", fileNumber++, count), false);
                                 }
                                 else
                                 {
-                                    this.ShowLoadingMsgView(string.Format("正在下载更新文件[{0}/{1}] ...", num5++, count), false);
+                                    this.ShowLoadingMsgView(string.Format("正在下载更新文件[{0}/{1}] ...", fileNumber++, count), false);
                                 }
                                 for (int i = 0; i < 5; i++)
                                 {
                                     try
                                     {
-                                        string str4 = Path.Combine(KeyValueDatas.AppLocalWorkSit, "Temp", string.Format("{0}.data", Guid.NewGuid().ToString("N")));
-                                        Directory.CreateDirectory(Path.GetDirectoryName(str4));
-                                        client.DownloadFile(new Uri(updateFileEntity.Url), str4);
-                                        if (File.Exists(str4))
+                                        string tempFile = Path.Combine(KeyValueDatas.AppLocalWorkSit, "Temp", string.Format("{0}.data", Guid.NewGuid().ToString("N")));
+                                        Directory.CreateDirectory(Path.GetDirectoryName(tempFile));
+                                        client.DownloadFile(new Uri(updateFileEntity.Url), tempFile);
+                                        if (File.Exists(tempFile))
                                         {
                                             if ((updateFileEntity.StType == ByStTypes.Ziped) || (updateFileEntity.StType == ByStTypes.ZipAndEncrypted))
                                             {
-                                                string path = Path.Combine(KeyValueDatas.AppLocalWorkSit, "Temp", string.Format("{0}.data", Guid.NewGuid().ToString("N")));
-                                                using (ZipFile file2 = new ZipFile(str4, Encoding.UTF8))
+                                                string extractedFile = Path.Combine(KeyValueDatas.AppLocalWorkSit, "Temp", string.Format("{0}.data", Guid.NewGuid().ToString("N")));
+                                                using (ZipFile zip = new ZipFile(tempFile, Encoding.UTF8))
                                                 {
                                                     if (updateFileEntity.StType == ByStTypes.ZipAndEncrypted)
                                                     {
-                                                        file2.Password = "ZIP_PASSWORD_PLACEHOLDER";
+                                                        zip.Password = "ZIP_PASSWORD_PLACEHOLDER";
                                                     }
-                                                    foreach (ZipEntry entry in file2)
+                                                    foreach (ZipEntry entry in zip)
                                                     {
                                                         if (entry.FileName == updateFileEntity.Name)
                                                         {
-                                                            using (FileStream stream = new FileStream(path, FileMode.Create))
+                                                            using (FileStream stream = new FileStream(extractedFile, FileMode.Create))
                                                             {
                                                                 entry.Extract(stream);
                                                                 stream.Flush();
@@ -185,46 +185,46 @@ namespace DorleNex.Updater
                                                 }
                                                 try
                                                 {
-                                                    System.IO.File.Delete(str4);
+                                                    System.IO.File.Delete(tempFile);
                                                 }
                                                 catch
                                                 {
                                                 }
-                                                if (File.Exists(path))
+                                                if (File.Exists(extractedFile))
                                                 {
-                                                    string str6 = HashCodeHelper.GetMd5ForFile(path);
-                                                    if (str6.ToLower() == updateFileEntity.Hash.ToLower())
+                                                    string hash = HashCodeHelper.GetMd5ForFile(extractedFile);
+                                                    if (hash.ToLower() == updateFileEntity.Hash.ToLower())
                                                     {
-                                                        list2.Add(new UpdateLocalFileEntity
+                                                        downloadedFiles.Add(new UpdateLocalFileEntity
                                                         {
-                                                            Site = entity4.Site,
-                                                            LocalTempPath = path,
+                                                            Site = filesGroup.Site,
+                                                            LocalTempPath = extractedFile,
                                                             UpdateEntity = updateFileEntity
                                                         });
                                                         break;
                                                     }
                                                     else
                                                     {
-                                                        System.IO.File.Delete(path);
+                                                        System.IO.File.Delete(extractedFile);
                                                     }
                                                 }
                                             }
                                             else
                                             {
-                                                string str5 = HashCodeHelper.GetMd5ForFile(str4);
-                                                if (str5.ToLower() == updateFileEntity.Hash.ToLower())
+                                                string hash = HashCodeHelper.GetMd5ForFile(tempFile);
+                                                if (hash.ToLower() == updateFileEntity.Hash.ToLower())
                                                 {
-                                                    list2.Add(new UpdateLocalFileEntity
+                                                    downloadedFiles.Add(new UpdateLocalFileEntity
                                                     {
-                                                        Site = entity4.Site,
-                                                        LocalTempPath = str4,
+                                                        Site = filesGroup.Site,
+                                                        LocalTempPath = tempFile,
                                                         UpdateEntity = updateFileEntity
                                                     });
                                                     break;
                                                 }
                                                 else
                                                 {
-                                                    System.IO.File.Delete(str4);
+                                                    System.IO.File.Delete(tempFile);
                                                 }
                                             }
                                         }
@@ -236,7 +236,7 @@ namespace DorleNex.Updater
                             }
                         }
                         client.Dispose();
-                        if (list2.Count != count)
+                        if (downloadedFiles.Count != count)
                         {
                             if (this.IsRepairModel)
                             {
@@ -256,39 +256,39 @@ namespace DorleNex.Updater
                         {
                             this.ShowLoadingMsgView("正在应用文件更新 ...", false);
                         }
-                        Dictionary<string, string> dictionary = new Dictionary<string, string>();
-                        foreach (ProcessExitEntity entity6 in versionFiles.ConflictProcess)
+                        Dictionary<string, string> processDirs = new Dictionary<string, string>();
+                        foreach (ProcessExitEntity conflictProcess in versionFiles.ConflictProcess)
                         {
-                            string processName = entity6.ProcessName;
-                            if (entity6.ProcessName.EndsWith(".exe", StringComparison.CurrentCultureIgnoreCase))
+                            string processName = conflictProcess.ProcessName;
+                            if (conflictProcess.ProcessName.EndsWith(".exe", StringComparison.CurrentCultureIgnoreCase))
                             {
-                                processName = Path.GetFileNameWithoutExtension(entity6.ProcessName);
+                                processName = Path.GetFileNameWithoutExtension(conflictProcess.ProcessName);
                             }
-                            if (!(string.IsNullOrEmpty(processName) || dictionary.ContainsKey(processName)))
+                            if (!(string.IsNullOrEmpty(processName) || processDirs.ContainsKey(processName)))
                             {
-                                dictionary.Add(processName, "/");
+                                processDirs.Add(processName, "/");
                             }
                         }
-                        foreach (UpdateLocalFileEntity entity7 in list2)
+                        foreach (UpdateLocalFileEntity downloadedFile in downloadedFiles)
                         {
-                            if (entity7.UpdateEntity.Name.EndsWith(".exe", StringComparison.CurrentCultureIgnoreCase))
+                            if (downloadedFile.UpdateEntity.Name.EndsWith(".exe", StringComparison.CurrentCultureIgnoreCase))
                             {
-                                string str10 = Path.GetFileNameWithoutExtension(entity7.UpdateEntity.Name);
-                                if (!dictionary.ContainsKey(str10))
+                                string processName = Path.GetFileNameWithoutExtension(downloadedFile.UpdateEntity.Name);
+                                if (!processDirs.ContainsKey(processName))
                                 {
-                                    dictionary.Add(str10, entity7.Site);
+                                    processDirs.Add(processName, downloadedFile.Site);
                                 }
                             }
                         }
-                        if (dictionary.Count > 0)
+                        if (processDirs.Count > 0)
                         {
-                            foreach (string str11 in dictionary.Keys)
+                            foreach (string processName in processDirs.Keys)
                             {
-                                string directoryName = dictionary[str11].Trim(new char[] { '/', '\\' }).Replace("/", @"\");
+                                string directoryName = processDirs[processName].Trim(new char[] { '/', '\\' }).Replace("/", @"\");
                                 string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, directoryName).TrimEnd(new char[] { '\\' });
                                 try
                                 {
-                                    foreach (Process process in Process.GetProcessesByName(str11))
+                                    foreach (Process process in Process.GetProcessesByName(processName))
                                     {
                                         try
                                         {
@@ -307,85 +307,83 @@ namespace DorleNex.Updater
                                 }
                             }
                         }
-                        int num7 = 0;
-                        for (int j = 0; j < list2.Count; j++)
+                        int failures = 0;
+                        for (int j = 0; j < downloadedFiles.Count; j++)
                         {
                             if (this.IsRepairModel)
                             {
-                                this.ShowLoadingMsgView(string.Format("正在应用文件修复[{0}/{1}] ...", j + 1, list2.Count), false);
+                                this.ShowLoadingMsgView(string.Format("正在应用文件修复[{0}/{1}] ...", j + 1, downloadedFiles.Count), false);
                             }
                             else
                             {
-                                this.ShowLoadingMsgView(string.Format("正在应用文件更新[{0}/{1}] ...", j + 1, list2.Count), false);
+                                this.ShowLoadingMsgView(string.Format("正在应用文件更新[{0}/{1}] ...", j + 1, downloadedFiles.Count), false);
                             }
-                            string str12 = list2[j].Site;
-                            char[] chArray3 = new char[] { '/', '\\' };
-                            string str13 = str12.Trim(chArray3).Replace("/", @"\");
-                            string str14 = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, str13, list2[j].UpdateEntity.Name);
-                            if (!IsInsideBaseDirectory(str14))
+                            string directoryName = downloadedFiles[j].Site.Trim(new char[] { '/', '\\' }).Replace("/", @"\");
+                            string target = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, directoryName, downloadedFiles[j].UpdateEntity.Name);
+                            if (!IsInsideBaseDirectory(target))
                             {
-                                num7++;
+                                failures++;
                                 break;
                             }
-                            if (File.Exists(list2[j].LocalTempPath))
+                            if (File.Exists(downloadedFiles[j].LocalTempPath))
                             {
-                                if (File.Exists(str14))
+                                if (File.Exists(target))
                                 {
-                                    int num8 = 0;
-                                    while (num8 < 5)
+                                    int attempt = 0;
+                                    while (attempt < 5)
                                     {
                                         try
                                         {
-                                            System.IO.File.Delete(str14);
+                                            System.IO.File.Delete(target);
                                             break;
                                         }
                                         catch
                                         {
                                             Thread.Sleep(200);
-                                            num8++;
+                                            attempt++;
                                         }
                                     }
                                 }
-                                bool flag = false;
+                                bool moved = false;
                                 for (int k = 0; k < 5; k++)
                                 {
                                     try
                                     {
-                                        Directory.CreateDirectory(Path.GetDirectoryName(str14));
-                                        System.IO.File.Move(list2[j].LocalTempPath, str14);
+                                        Directory.CreateDirectory(Path.GetDirectoryName(target));
+                                        System.IO.File.Move(downloadedFiles[j].LocalTempPath, target);
                                         try
                                         {
-                                            if (list2[j].UpdateEntity.IsHide)
+                                            if (downloadedFiles[j].UpdateEntity.IsHide)
                                             {
-                                                System.IO.File.SetAttributes(str14, System.IO.File.GetAttributes(str14) | FileAttributes.Hidden);
+                                                System.IO.File.SetAttributes(target, System.IO.File.GetAttributes(target) | FileAttributes.Hidden);
                                             }
                                         }
                                         catch
                                         {
                                         }
-                                        flag = true;
+                                        moved = true;
                                         break;
                                     }
                                     catch
                                     {
                                     }
                                 }
-                                if (!flag)
+                                if (!moved)
                                 {
-                                    num7++;
+                                    failures++;
                                     break;
                                 }
                             }
                         }
-                        if (num7 <= 0)
+                        if (failures <= 0)
                         {
-                            num = 200;
+                            stage = 200;
                             if (this.IsRepairModel)
                             {
-                                this.ShowMsgAndClose("", 0xbb8);
+                                this.ShowMsgAndClose("", 3000);
                                 return;
                             }
-                            this.ShowMsgAndClose("", 0xbb8);
+                            this.ShowMsgAndClose("", 3000);
                             try
                             {
                                 string fileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BKLiveREC.exe");
@@ -411,10 +409,10 @@ namespace DorleNex.Updater
                     {
                         if (this.IsRepairModel)
                         {
-                            this.ShowMsgAndClose("", 0xbb8);
+                            this.ShowMsgAndClose("", 3000);
                             return;
                         }
-                        this.ShowMsgAndClose("", 0xbb8);
+                        this.ShowMsgAndClose("", 3000);
                         return;
                     }
                     return;
@@ -424,54 +422,48 @@ namespace DorleNex.Updater
             {
                 if (this.IsRepairModel)
                 {
-                    this.ShowMsgAndClose("", 0xbb8);
+                    this.ShowMsgAndClose("", 3000);
                     return;
                 }
-                this.ShowMsgAndClose("", 0xbb8);
+                this.ShowMsgAndClose("", 3000);
                 return;
             }
-            if (num > 0)
+            if (stage > 0)
             {
                 if (this.IsRepairModel)
                 {
-                    this.ShowMsgAndClose("", 0xbb8);
+                    this.ShowMsgAndClose("", 3000);
                 }
                 else
                 {
-                    this.ShowMsgAndClose("", 0xbb8);
+                    this.ShowMsgAndClose("", 3000);
                 }
             }
             else if (this.IsRepairModel)
             {
-                this.ShowMsgAndClose("", 0xbb8);
+                this.ShowMsgAndClose("", 3000);
             }
             else
             {
-                this.ShowMsgAndClose("", 0xbb8);
+                this.ShowMsgAndClose("", 3000);
             }
         }
 
         private void CloseLoadingMsgView()
         {
-            MethodInvoker method = null;
             try
             {
-                if (method == null)
+                base.Invoke((MethodInvoker) delegate
                 {
-                    method = delegate
+                    try
                     {
-                        try
-                        {
-                            this.picBox_Loading.Visible = false;
-                            this.lb_WaitMsg.Visible = false;
-                        }
-                        catch
-                        {
-                        }
-                        return;
-                    };
-                }
-                base.Invoke(method);
+                        this.picBox_Loading.Visible = false;
+                        this.lb_WaitMsg.Visible = false;
+                    }
+                    catch
+                    {
+                    }
+                });
             }
             catch
             {
@@ -495,21 +487,21 @@ namespace DorleNex.Updater
             ((ISupportInitialize) this.picBox_Loading).BeginInit();
             base.SuspendLayout();
             this.lb_WaitMsg.AutoSize = true;
-            this.lb_WaitMsg.ForeColor = Color.FromArgb(0x40, 0x40, 0x40);
-            this.lb_WaitMsg.Location = new Point(0x35, 20);
+            this.lb_WaitMsg.ForeColor = Color.FromArgb(64, 64, 64);
+            this.lb_WaitMsg.Location = new Point(53, 20);
             this.lb_WaitMsg.Name = "lb_WaitMsg";
-            this.lb_WaitMsg.Size = new Size(0x89, 12);
-            this.lb_WaitMsg.TabIndex = 0x16;
+            this.lb_WaitMsg.Size = new Size(137, 12);
+            this.lb_WaitMsg.TabIndex = 22;
             this.lb_WaitMsg.Text = "正在联系更新服务器 ...";
             this.picBox_Loading.Image = DorleNex.Updater.Properties.Resources.Loading_A;
-            this.picBox_Loading.Location = new Point(0x10, 0x12);
+            this.picBox_Loading.Location = new Point(16, 18);
             this.picBox_Loading.Name = "picBox_Loading";
-            this.picBox_Loading.Size = new Size(0x20, 0x10);
-            this.picBox_Loading.TabIndex = 0x15;
+            this.picBox_Loading.Size = new Size(32, 16);
+            this.picBox_Loading.TabIndex = 21;
             this.picBox_Loading.TabStop = false;
             base.AutoScaleDimensions = new SizeF(6f, 12f);
             base.AutoScaleMode = AutoScaleMode.Font;
-            base.ClientSize = new Size(310, 0x34);
+            base.ClientSize = new Size(310, 52);
             base.Controls.Add(this.lb_WaitMsg);
             base.Controls.Add(this.picBox_Loading);
             base.FormBorderStyle = FormBorderStyle.FixedSingle;
@@ -553,69 +545,56 @@ namespace DorleNex.Updater
 
         private void ShowLoadingMsgView(string msgValue, bool isShowTextOnly = false)
         {
-            MethodInvoker method = null;
             try
             {
-                if (method == null)
+                base.Invoke((MethodInvoker) delegate
                 {
-                    method = delegate
+                    try
                     {
-                        try
+                        if (isShowTextOnly)
                         {
-                            if (isShowTextOnly)
-                            {
-                                this.picBox_Loading.Visible = false;
-                                this.lb_WaitMsg.Location = new Point(this.picBox_Loading.Location.X - 2, this.lb_WaitMsg.Location.Y);
-                            }
-                            else
-                            {
-                                this.lb_WaitMsg.Location = new Point(0x35, this.lb_WaitMsg.Location.Y);
-                                this.picBox_Loading.Visible = true;
-                            }
-                            this.lb_WaitMsg.Text = msgValue;
-                            this.lb_WaitMsg.Visible = true;
+                            this.picBox_Loading.Visible = false;
+                            this.lb_WaitMsg.Location = new Point(this.picBox_Loading.Location.X - 2, this.lb_WaitMsg.Location.Y);
                         }
-                        catch
+                        else
                         {
+                            this.lb_WaitMsg.Location = new Point(53, this.lb_WaitMsg.Location.Y);
+                            this.picBox_Loading.Visible = true;
                         }
-                        return;
-                    };
-                }
-                base.Invoke(method);
+                        this.lb_WaitMsg.Text = msgValue;
+                        this.lb_WaitMsg.Visible = true;
+                    }
+                    catch
+                    {
+                    }
+                });
             }
             catch
             {
             }
         }
 
-        private void ShowMsgAndClose(string msgValue, int waitTime = 0xbb8)
+        private void ShowMsgAndClose(string msgValue, int waitTime = 3000)
         {
             this.ShowLoadingMsgView(msgValue, true);
             new Thread(delegate () {
-                MethodInvoker method = null;
                 try
                 {
                     Thread.Sleep(waitTime);
-                    if (method == null)
+                    base.Invoke((MethodInvoker) delegate
                     {
-                        method = delegate
+                        try
                         {
-                            try
-                            {
-                                this.Close();
-                            }
-                            catch
-                            {
-                            }
-                            return;
-                        };
-                    }
-                    base.Invoke(method);
+                            this.Close();
+                        }
+                        catch
+                        {
+                        }
+                    });
                 }
                 catch
                 {
                 }
-                return;
             }) { IsBackground = true }.Start();
         }
 
