@@ -471,7 +471,7 @@ namespace MyTools
                         checkCount = 5;
                     }
                     // 不足一个TS包（188字节）的文件不是TS文件
-                    bool? tempProossed = checkCount > 0;
+                    bool? isTsFile = checkCount > 0;
                     for (int i = 0; i < checkCount; i++)
                     {
                         long tempPosition = i * 188;
@@ -485,17 +485,17 @@ namespace MyTools
                         {
                             if (fileStream.ReadByte() != 71)
                             {
-                                tempProossed = false;
+                                isTsFile = false;
                                 break;
                             }
                         }
                         else
                         {
-                            tempProossed = null;
+                            isTsFile = null;
                             break;
                         }
                     }
-                    result = tempProossed;
+                    result = isTsFile;
                     try { fileStream.Close(); fileStream.Dispose(); }
                     catch { }
                 }

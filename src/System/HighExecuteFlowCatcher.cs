@@ -31,7 +31,7 @@ namespace System
         /// <summary>
         /// 是否已开始性能计数
         /// </summary>
-        private static bool IsPerformanceCounterYc = false;
+        private static bool IsPerformanceCounterStarted = false;
         /// <summary>
         ///构造函数
         /// </summary>

@@ -19,7 +19,7 @@ namespace DorleNex.Updater.Entitys
         /// <summary>
         /// 获取全部新版本
         /// </summary>
-        internal static UpdateUnitEntity GetNewVersion(bool isRm = false)
+        internal static UpdateUnitEntity GetNewVersion(bool isRepairModel = false)
         {
             UpdateUnitEntity newUnit = null;
             try
@@ -28,7 +28,7 @@ namespace DorleNex.Updater.Entitys
                 string realProductVersion = "0.0.0.0";
                 try
                 {
-                    if (!isRm)
+                    if (!isRepairModel)
                     {
                         string exePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "BKLiveREC.exe");
                         // The file version is normalised first: "build" becomes ".", and dashes
