@@ -23,9 +23,9 @@ internal static class VersionComparer {
 
         {
             // The shorter version is padded with zeros, so "1.2" equals "1.2.0".
-            var arr = new int[(lhs_arr.Length > rhs_arr.Length ? lhs_arr.Length : rhs_arr.Length)];
-            var lhs_parts = new int[arr.Length];
-            var rhs_parts = new int[arr.Length];
+            int length = lhs_arr.Length > rhs_arr.Length ? lhs_arr.Length : rhs_arr.Length;
+            var lhs_parts = new int[length];
+            var rhs_parts = new int[length];
             int i, j, cmp;
 
             for (i = 0; i < lhs_arr.Length; ++i) {
@@ -48,7 +48,7 @@ internal static class VersionComparer {
             cmp = 0;
 
             // Parts compare as numbers, so "1.10" is greater than "1.9".
-            for (i = 0; i < arr.Length; ++i) {
+            for (i = 0; i < length; ++i) {
                 if (lhs_parts[i] < rhs_parts[i]) {
                     cmp = -1;
 
