@@ -62,7 +62,7 @@ sealed class CompatibilityRules
             string ieVersion = null;
             try
             {
-                ieVersion = RegistryHelper.jm(Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Internet Explorer", @"Version", @"7.0.5730.11"), (string)null) ;
+                ieVersion = RegistryHelper.GetString(Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Internet Explorer", @"Version", @"7.0.5730.11"), (string)null) ;
             }
             catch { }
             if (string.IsNullOrEmpty(ieVersion)) { ieVersion = @"7.0.5730.11"; }
@@ -71,17 +71,17 @@ sealed class CompatibilityRules
             {
                 foreach (VersionRule rule in GetEqualRules())
                 {
-                    if (rule.nw() == RuleKind.OsVersion)
+                    if (rule.GetKind() == RuleKind.OsVersion)
                     {
-                        if (VersionComparer.CompareVersions(osVersion, rule.vp()) == 0)
+                        if (VersionComparer.CompareVersions(osVersion, rule.GetVersion()) == 0)
                         {
                             matched = true;
                             break;
                         }
                     }
-                    else if (rule.nw() == RuleKind.IeVersion)
+                    else if (rule.GetKind() == RuleKind.IeVersion)
                     {
-                        if (VersionComparer.CompareVersions(ieVersion, rule.vp()) == 0)
+                        if (VersionComparer.CompareVersions(ieVersion, rule.GetVersion()) == 0)
                         {
                             matched = true;
                             break;
@@ -94,17 +94,17 @@ sealed class CompatibilityRules
             {
                 foreach (VersionRule rule in GetLessThanRules())
                 {
-                    if (rule.nw() == RuleKind.OsVersion)
+                    if (rule.GetKind() == RuleKind.OsVersion)
                     {
-                        if (VersionComparer.CompareVersions(osVersion, rule.vp()) == -1)
+                        if (VersionComparer.CompareVersions(osVersion, rule.GetVersion()) == -1)
                         {
                             matched = true;
                             break;
                         }
                     }
-                    else if (rule.nw() == RuleKind.IeVersion)
+                    else if (rule.GetKind() == RuleKind.IeVersion)
                     {
-                        if (VersionComparer.CompareVersions(ieVersion, rule.vp()) == -1)
+                        if (VersionComparer.CompareVersions(ieVersion, rule.GetVersion()) == -1)
                         {
                             matched = true;
                             break;
@@ -117,17 +117,17 @@ sealed class CompatibilityRules
             {
                 foreach (VersionRule rule in GetGreaterThanRules())
                 {
-                    if (rule.nw() == RuleKind.OsVersion)
+                    if (rule.GetKind() == RuleKind.OsVersion)
                     {
-                        if (VersionComparer.CompareVersions(osVersion, rule.vp()) == 1)
+                        if (VersionComparer.CompareVersions(osVersion, rule.GetVersion()) == 1)
                         {
                             matched = true;
                             break;
                         }
                     }
-                    else if (rule.nw() == RuleKind.IeVersion)
+                    else if (rule.GetKind() == RuleKind.IeVersion)
                     {
-                        if (VersionComparer.CompareVersions(ieVersion, rule.vp()) == 1)
+                        if (VersionComparer.CompareVersions(ieVersion, rule.GetVersion()) == 1)
                         {
                             matched = true;
                             break;

@@ -15,13 +15,13 @@ using Microsoft.Win32;
 /// </summary>
 [Id("5954")]
 internal static class FileLogger {
-    private static EventHandler FileUpdated;
+    private static EventHandler FileOpened;
 
     private static string LogsDir;
 
     private static string LogFilePath = null;
 
-    private static string LogFileStr = null;
+    private static string LogFileDate = null;
 
     private static FileStream LogFile = null;
 
@@ -55,18 +55,18 @@ internal static class FileLogger {
         // A compare-exchange loop adds the handler without a lock; if another thread swapped the
         // delegate between the read and the exchange, the loop retries.
         do {
-            prev_value = FileUpdated;
+            prev_value = FileOpened;
             new_value = (EventHandler)Delegate.Combine(prev_value, handler);
-        } while (Interlocked.CompareExchange(ref FileUpdated, new_value, prev_value) != prev_value);
+        } while (Interlocked.CompareExchange(ref FileOpened, new_value, prev_value) != prev_value);
     }
 
     internal static void RemoveFileOpened(EventHandler handler) {
         EventHandler prev_value, new_value;
 
         do {
-            prev_value = FileUpdated;
+            prev_value = FileOpened;
             new_value = (EventHandler)Delegate.Remove(prev_value, handler);
-        } while (Interlocked.CompareExchange(ref FileUpdated, new_value, prev_value) != prev_value);
+        } while (Interlocked.CompareExchange(ref FileOpened, new_value, prev_value) != prev_value);
     }
 
     internal static string GetLogDirectory() {
@@ -150,7 +150,7 @@ internal static class FileLogger {
             // fields are cleared so the next block opens a new file.
             string now = DateTime.Now.ToString(ResourceStrings.GetString(-1624823405));
 
-            if (now != LogFileStr) {
+            if (now != LogFileDate) {
                 try {
                     if (LogFile != null) {
                         LogFile.Close();
@@ -175,7 +175,7 @@ internal static class FileLogger {
 
                 LogFile.Position = LogFile.Length;
                 LogWriter = new StreamWriter(LogFile, Encoding.UTF8);
-                LogFileStr = now;
+                LogFileDate = now;
 
                 try {
                     // A header goes into a new empty file and into the first file this process
@@ -191,8 +191,8 @@ internal static class FileLogger {
                 try {
                     // Handlers receive the file path as the sender, and their exceptions are
                     // swallowed.
-                    if (FileUpdated != null) {
-                        FileUpdated(LogFilePath, new EventArgs());
+                    if (FileOpened != null) {
+                        FileOpened(LogFilePath, new EventArgs());
                     }
                 } catch {
                 }

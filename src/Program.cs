@@ -54,7 +54,7 @@ internal sealed class UpdateForm : Form
         // 
         // picMain
         // 
-        this.picMain.Image = ((System.Drawing.Image)(AppPaths.vk()));
+        this.picMain.Image = ((System.Drawing.Image)(AppPaths.GetLoadingImage()));
         this.picMain.Location = new System.Drawing.Point(16, 18);
         this.picMain.Name = "picMain";
         this.picMain.Size = new System.Drawing.Size(32, 16);
@@ -110,10 +110,10 @@ internal sealed class UpdateForm : Form
 
     internal static string GetTargetPath()
     {
-        string path = AppPaths.vj();
+        string path = AppPaths.GetTargetPath();
         if (GetInstance() != null && GetInstance().IsAlternateTarget())
         {
-            path = AppPaths.kr();
+            path = AppPaths.GetAlternateTargetPath();
         }
         return path;
     }
@@ -230,12 +230,12 @@ internal sealed class UpdateForm : Form
 
                 stage = 1;
 
-                manifest = UpdateChecker.FetchManifest(string.Format(@"{0}Update/{1}", release.ft(), DateTime.Now.ToString(@"yyyyMMddHHmmssfff")));
+                manifest = UpdateChecker.FetchManifest(string.Format(@"{0}Update/{1}", release.GetBaseUrl(), DateTime.Now.ToString(@"yyyyMMddHHmmssfff")));
                 if (manifest != null)
                 {
                     List<PackageInfo> packages = new List<PackageInfo>();
 
-                    foreach (PackageInfo package in manifest.uz())
+                    foreach (PackageInfo package in manifest.GetPackages())
                     {
                         if (package.GetSystemRules() == null || package.GetSystemRules().MatchesCurrentSystem() == false)
                         {
@@ -249,11 +249,11 @@ internal sealed class UpdateForm : Form
                             foreach (OwnerInfo file in package.GetFiles())
                             {
                                 string dir = package.GetDirectory().Trim('/', '\\').Replace('/', '\\');
-                                string localPath = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, dir, file.kk());
+                                string localPath = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, dir, file.GetName());
                                 if (System.IO.File.Exists(localPath) == true)
                                 {
-                                    string hash = FileHasher.jk(localPath);
-                                    if (string.IsNullOrEmpty(hash) == false && hash.ToLower() == file.kl().ToLower()) continue;
+                                    string hash = FileHasher.GetFileHash(localPath);
+                                    if (string.IsNullOrEmpty(hash) == false && hash.ToLower() == file.GetHash().ToLower()) continue;
                                 }
 
                                 pending.GetFiles().Add(file);
@@ -297,24 +297,24 @@ internal sealed class UpdateForm : Form
                                 {
                                     try
                                     {
-                                        string tempFile = System.IO.Path.Combine(TempPaths.iz(), @"Update_", string.Format(@"{0}.tmp", System.Guid.NewGuid().ToString("N")));
+                                        string tempFile = System.IO.Path.Combine(TempPaths.GetTempDirectory(), @"Update_", string.Format(@"{0}.tmp", System.Guid.NewGuid().ToString("N")));
                                         System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(tempFile));
-                                        client.DownloadFile(new Uri(file.km()), tempFile);
+                                        client.DownloadFile(new Uri(file.GetUrl()), tempFile);
                                         if (System.IO.File.Exists(tempFile))
                                         {
-                                            if (file.vd() == ArchiveType.ZipStore || file.vd() == ArchiveType.ZipEncrypt)
+                                            if (file.GetArchiveType() == ArchiveType.ZipStore || file.GetArchiveType() == ArchiveType.ZipEncrypt)
                                             {
                                                 //解决压缩包中的含有/的源文件路径,无法解压问题
-                                                string extractedFile = System.IO.Path.Combine(TempPaths.iz(), @"Update_", string.Format(@"{0}.tmp", System.Guid.NewGuid().ToString("N")));
+                                                string extractedFile = System.IO.Path.Combine(TempPaths.GetTempDirectory(), @"Update_", string.Format(@"{0}.tmp", System.Guid.NewGuid().ToString("N")));
                                                 using (Ionic.Zip.ZipFile zip = new Ionic.Zip.ZipFile(tempFile, System.Text.Encoding.UTF8))
                                                 {
-                                                    if (file.vd() == ArchiveType.ZipEncrypt)
+                                                    if (file.GetArchiveType() == ArchiveType.ZipEncrypt)
                                                     {
                                                         zip.Password = @"ZIP_PASSWORD_PLACEHOLDER";
                                                     }
                                                     foreach (Ionic.Zip.ZipEntry entry in zip.Entries)
                                                     {
-                                                        if (entry.FileName == (file.kk()))
+                                                        if (entry.FileName == (file.GetName()))
                                                         {
                                                             using (System.IO.FileStream stream = new System.IO.FileStream(extractedFile, System.IO.FileMode.Create))
                                                             {
@@ -340,11 +340,11 @@ internal sealed class UpdateForm : Form
                                                 }
                                                 catch { }
 
-                                                if (System.IO.File.Exists(extractedFile) == true && FileHasher.jk(extractedFile).ToLower() == file.kl().ToLower())
+                                                if (System.IO.File.Exists(extractedFile) == true && FileHasher.GetFileHash(extractedFile).ToLower() == file.GetHash().ToLower())
                                                 {
                                                     ConnectionProfile profile = new ConnectionProfile();
-                                                    profile.SetTitle(package.GetDirectory());
-                                                    profile.SetDescription(extractedFile);
+                                                    profile.SetDirectory(package.GetDirectory());
+                                                    profile.SetLocalPath(extractedFile);
                                                     profile.SetOwner(file);
                                                     downloaded.Add(profile);
                                                     break;
@@ -356,11 +356,11 @@ internal sealed class UpdateForm : Form
                                             }
                                             else
                                             {
-                                                if (FileHasher.jk(tempFile).ToLower() == file.kl().ToLower())
+                                                if (FileHasher.GetFileHash(tempFile).ToLower() == file.GetHash().ToLower())
                                                 {
                                                     ConnectionProfile profile = new ConnectionProfile();
-                                                    profile.SetTitle(package.GetDirectory());
-                                                    profile.SetDescription(tempFile);
+                                                    profile.SetDirectory(package.GetDirectory());
+                                                    profile.SetLocalPath(tempFile);
                                                     profile.SetOwner(file);
                                                     downloaded.Add(profile);
                                                     break;
@@ -397,7 +397,7 @@ internal sealed class UpdateForm : Form
                             //截杀进程
                             Dictionary<string, string> processDirs = new Dictionary<string, string>();
 
-                            foreach (ReleaseHolder script in manifest.jj())
+                            foreach (ReleaseHolder script in manifest.GetConflictScripts())
                             {
                                 string processName = script.GetName();
                                 if (script.GetName().EndsWith(".callscript", StringComparison.CurrentCultureIgnoreCase))
@@ -413,12 +413,12 @@ internal sealed class UpdateForm : Form
 
                             foreach (ConnectionProfile item in downloaded)
                             {
-                                if (item.GetOwner().kk().EndsWith(".callscript", StringComparison.CurrentCultureIgnoreCase))
+                                if (item.GetOwner().GetName().EndsWith(".callscript", StringComparison.CurrentCultureIgnoreCase))
                                 {
-                                    string processName = System.IO.Path.GetFileNameWithoutExtension(item.GetOwner().kk());
+                                    string processName = System.IO.Path.GetFileNameWithoutExtension(item.GetOwner().GetName());
                                     if (processDirs.ContainsKey(processName) == false)
                                     {
-                                        processDirs.Add(processName, item.GetTitle());
+                                        processDirs.Add(processName, item.GetDirectory());
                                     }
                                 }
                             }
@@ -458,14 +458,14 @@ internal sealed class UpdateForm : Form
                                 {
                                     ShowStatus(string.Format(@"DNA整合中...{0}/{1}...", i + 1, downloaded.Count), false);
                                 }
-                                string dir = downloaded[i].GetTitle().Trim('/', '\\').Replace('/', '\\');
-                                string target = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, dir, downloaded[i].GetOwner().kk());
+                                string dir = downloaded[i].GetDirectory().Trim('/', '\\').Replace('/', '\\');
+                                string target = System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, dir, downloaded[i].GetOwner().GetName());
                                 if (IsInsideBaseDirectory(target) == false)
                                 {
                                     failures++;
                                     break;
                                 }
-                                if (System.IO.File.Exists(downloaded[i].GetDescription()) == true)
+                                if (System.IO.File.Exists(downloaded[i].GetLocalPath()) == true)
                                 {
                                     if (System.IO.File.Exists(target) == true)
                                     {
@@ -486,10 +486,10 @@ internal sealed class UpdateForm : Form
                                         try
                                         {
                                             System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(target));
-                                            System.IO.File.Move(downloaded[i].GetDescription(), target);
+                                            System.IO.File.Move(downloaded[i].GetLocalPath(), target);
                                             try
                                             {
-                                                if (downloaded[i].GetOwner().vg() == true) { System.IO.File.SetAttributes(target, System.IO.File.GetAttributes(target) | System.IO.FileAttributes.Hidden); }
+                                                if (downloaded[i].GetOwner().IsHidden() == true) { System.IO.File.SetAttributes(target, System.IO.File.GetAttributes(target) | System.IO.FileAttributes.Hidden); }
                                             }
                                             catch { }
                                             moved = true;
@@ -534,12 +534,12 @@ internal sealed class UpdateForm : Form
                         else
                         {
                             List<string> downloadedUrls = new List<string>();
-                            foreach (ConnectionProfile item in downloaded) { downloadedUrls.Add(item.GetOwner().km()); }
+                            foreach (ConnectionProfile item in downloaded) { downloadedUrls.Add(item.GetOwner().GetUrl()); }
 
                             List<string> missingUrls = new List<string>();
                             foreach (OwnerInfo file in allFiles)
                             {
-                                if (downloadedUrls.Contains(file.km()) == false) { missingUrls.Add(file.km()); }
+                                if (downloadedUrls.Contains(file.GetUrl()) == false) { missingUrls.Add(file.GetUrl()); }
                             }
 
                             if (missingUrls.Count > 0)

@@ -2,18 +2,18 @@
 /// Holds a name string and a Checksum; the accessors do no validation.
 /// </summary>
 internal sealed class ReleaseHolder {
-    private string url_ { get; set; }
+    private string name { get; set; }
     private Checksum md5 { get; set; }
 
     public ReleaseHolder() {
     }
 
     internal string GetName() {
-        return this.url_;
+        return this.name;
     }
 
     internal void SetName(string value) {
-        this.url_ = value;
+        this.name = value;
     }
 
     internal Checksum GetOwner() {

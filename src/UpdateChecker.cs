@@ -56,12 +56,12 @@ internal static class UpdateChecker {
             }
 
             if (!string.IsNullOrEmpty(latestRelease)) {
-                var tmp = UpdateRequest.FromJson(latestRelease);
+                var release = UpdateRequest.FromJson(latestRelease);
 
                 // The int.MinValue that CompareVersions returns for an empty version is also below
                 // zero and passes this test.
-                if (!string.IsNullOrEmpty(tmp.GetChangelog()) && !string.IsNullOrEmpty(tmp.GetVersion()) && tmp.GetChannel().GetName() == ResourceStrings.GetString(-1624819599) && VersionComparer.CompareVersions(currentVersion, tmp.GetVersion()) < 0) {
-                    ret = tmp;
+                if (!string.IsNullOrEmpty(release.GetChangelog()) && !string.IsNullOrEmpty(release.GetVersion()) && release.GetChannel().GetName() == ResourceStrings.GetString(-1624819599) && VersionComparer.CompareVersions(currentVersion, release.GetVersion()) < 0) {
+                    ret = release;
                 }
             }
         } catch {
