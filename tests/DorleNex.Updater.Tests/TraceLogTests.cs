@@ -15,7 +15,6 @@ namespace DorleNex.Updater.Tests
         public void RowsCarryTheIdsAndLevelMarksAndReachTheDailyLog()
         {
             string tag = Guid.NewGuid().ToString("N");
-            string path = Path.Combine(Sandbox.WorkDir, "Logs", string.Format("Logfile_{0:yyyyMMdd}.log", DateTime.Now));
             TraceLog.WriteLine(tag + " plain");
             TraceLog.Fail(tag + " zero", 0);
             TraceLog.Fail(tag + " one", 1);
@@ -23,11 +22,7 @@ namespace DorleNex.Updater.Tests
             TraceLog.Fail(tag + " many" + Environment.NewLine + "lines", 5);
             TraceLog.Flush();
 
-            string[] lines;
-            using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-            {
-                lines = reader.ReadToEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
-            }
+            string[] lines = ReadTodaysLog().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
             string[] rows = lines.Where(l => l.Contains(tag)).Select(l => l.Substring(25)).ToArray();
             Assert.Equal(new[]
             {
@@ -45,15 +40,23 @@ namespace DorleNex.Updater.Tests
         public void RowsFromSeveralThreadsAtOnceAreAllWritten()
         {
             string tag = Guid.NewGuid().ToString("N");
-            string path = Path.Combine(Sandbox.WorkDir, "Logs", string.Format("Logfile_{0:yyyyMMdd}.log", DateTime.Now));
             Parallel.For(0, 4, thread =>
             {
                 for (int row = 0; row < 20000; row++) { TraceLogWriteHelper.WriteLine(tag); }
             });
             TraceLog.Flush();
+            Assert.Equal(80000, ReadTodaysLog().Split('\n').Count(l => l.Contains(tag)));
+        }
+
+        /// <summary>
+        /// 当天的日志文件全文；写入线程仍打开着它
+        /// </summary>
+        private static string ReadTodaysLog()
+        {
+            string path = Path.Combine(Sandbox.WorkDir, "Logs", string.Format("Logfile_{0:yyyyMMdd}.log", DateTime.Now));
             using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
             {
-                Assert.Equal(80000, reader.ReadToEnd().Split('\n').Count(l => l.Contains(tag)));
+                return reader.ReadToEnd();
             }
         }
     }
